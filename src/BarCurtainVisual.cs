@@ -1,4 +1,5 @@
 using UnityEngine;
+using IxlaRen.HexagonalCapFactory;
 
 // BarCurtainVisual
 // Только включает и выключает объекты занавески.

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using IxlaRen.HexagonalCapFactory;
 
 /// <summary>
 /// Постоянное хранилище открытых бинго-бонусов.

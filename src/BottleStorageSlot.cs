@@ -1,4 +1,5 @@
 using UnityEngine;
+using IxlaRen.HexagonalCapFactory;
 
 /// <summary>
 /// Простая ячейка хранения флакона.

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using IxlaRen.HexagonalCapFactory;
 
 /// <summary>
 /// Визуальное представление флакона.

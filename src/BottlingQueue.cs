@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using IxlaRen.HexagonalCapFactory;
 
 /// <summary>
 /// Очередь флаконов, которые уже готовы к разливу и ждут бутылиратора.

@@ -1,4 +1,5 @@
 using UnityEngine;
+using IxlaRen.HexagonalCapFactory;
 
 [CreateAssetMenu(
     menuName = "Hex & Caps/Caps/Cap Data",

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using IxlaRen.HexagonalCapFactory;
 
 public static class CapHistoryGenerator
 {
@@ -297,7 +298,7 @@ public static class CapHistoryGenerator
                 // Для твёрдых параметров равенство тоже означает «не меньше».
                 if (
                     requirement.Comparison ==
-                    OrderRequirementComparison.Equals &&
+                    OrderRequirementComparison.Equal &&
                     requirement.IntValue >= value
                 )
                 {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using IxlaRen.HexagonalCapFactory;
 
 /// <summary>
 /// Storage box the player draws caps from into the handful (E) and returns the active cap to (RMB);

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using IxlaRen.HexagonalCapFactory;
 
 /// <summary>
 /// Ordered stack of up to maxLoadedCaps caps that a machine run empties; the last cap added is the

@@ -1,4 +1,5 @@
 using UnityEngine;
+using IxlaRen.HexagonalCapFactory;
 
 /// <summary>
 /// Connects the player's hand to a CapLoader: E takes the last cap back out, RMB loads the active

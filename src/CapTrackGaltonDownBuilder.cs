@@ -190,12 +190,12 @@ public class CapTrackGaltonDownBuilder : MonoBehaviour
         CapTrackEdge rightRoute = BuildRightRoute(rowIndex, nodeIndex, currentNode, rightTargetNode);
 
         currentNode.SetFallbackRouteEdges(
-            straight: null,
-            left: leftRoute,
-            right: rightRoute,
-            straightOrLeft: null,
-            straightOrRight: null,
-            leftOrRight: null
+            defaultEdge: null,
+            leftEdge: leftRoute,
+            rightEdge: rightRoute,
+            upEdge: null,
+            clockwiseEdge: null,
+            counterClockwiseEdge: null
         );
     }
 

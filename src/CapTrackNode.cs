@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using IxlaRen.HexagonalCapFactory;
 
 /// <summary>
 /// Track node that picks the next edge for the cap and, at Trigger nodes only, holds one attachment

@@ -1,4 +1,5 @@
 using UnityEngine;
+using IxlaRen.HexagonalCapFactory;
 
 /// <summary>
 /// One outgoing edge set for a node, optionally bound to a single incoming edge.

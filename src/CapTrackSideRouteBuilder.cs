@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using IxlaRen.HexagonalCapFactory;
 
 /// <summary>
 /// Builds extra left and right turn edges between existing track nodes, found purely by name, and
@@ -241,10 +242,10 @@ public class CapTrackSideRouteBuilder : MonoBehaviour
 
         current.AddOrUpdateIncomingRouteRuleWithOverrides(
             incomingEdge: incomingEdge,
-            forwardEdge: null,
-            leftEdge: leftEdge,
-            rightEdge: rightEdge,
-            reverseEdge: null
+            defaultEdgeOverride: null,
+            leftEdgeOverride: leftEdge,
+            rightEdgeOverride: rightEdge,
+            upEdgeOverride: null
         );
 
         /*
@@ -265,18 +266,18 @@ public class CapTrackSideRouteBuilder : MonoBehaviour
             // coming in on the reverse edge and reversing leads out on the side edge again.
             target.AddOrUpdateIncomingRouteRuleWithOverrides(
                 incomingEdge: targetEdge,
-                forwardEdge: null,
-                leftEdge: null,
-                rightEdge: null,
-                reverseEdge: reverseEdge
+                defaultEdgeOverride: null,
+                leftEdgeOverride: null,
+                rightEdgeOverride: null,
+                upEdgeOverride: reverseEdge
             );
 
             current.AddOrUpdateIncomingRouteRuleWithOverrides(
                 incomingEdge: reverseEdge,
-                forwardEdge: null,
-                leftEdge: null,
-                rightEdge: null,
-                reverseEdge: targetEdge
+                defaultEdgeOverride: null,
+                leftEdgeOverride: null,
+                rightEdgeOverride: null,
+                upEdgeOverride: targetEdge
             );
         }
 

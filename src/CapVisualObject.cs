@@ -1,4 +1,5 @@
 using UnityEngine;
+using IxlaRen.HexagonalCapFactory;
 
 /// <summary>
 /// Per-cap visual that tints its renderer according to the cap's history and gives item info for

@@ -1,5 +1,6 @@
 using System.Text;
 using UnityEngine;
+using IxlaRen.HexagonalCapFactory;
 
 /// <summary>
 /// Counter customer: gates interaction on shop state and serve or refuse status, builds dialogue

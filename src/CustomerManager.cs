@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using IxlaRen.HexagonalCapFactory;
 
 /// <summary>
 /// Plans each day's waves up front and spawns them one at a time while the shop is open. A wave
@@ -185,7 +186,7 @@ public class CustomerManager : MonoBehaviour
 
         // Customers are cleared only in these two phases. Any other phase that is not ShopOpen
         // leaves them in place.
-        if (clearCustomersOutsideShopOpen && (phase == DayPhase.EmptyBeforeShop || phase == DayPhase.DayWrapUp))
+        if (clearCustomersOutsideShopOpen && (phase == DayPhase.MorningPrep || phase == DayPhase.DayWrapUp))
         {
             ClearSpawnedCustomers();
         }

@@ -1,6 +1,7 @@
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using IxlaRen.HexagonalCapFactory;
 
 /// <summary>
 /// One bar on the forecast board showing a single metric's count as text and as a fill proportional

@@ -1,4 +1,5 @@
 using UnityEngine;
+using IxlaRen.HexagonalCapFactory;
 
 /// <summary>
 /// Interactable that runs one day action on the shared DayManager and mirrors the shop's open or

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using IxlaRen.HexagonalCapFactory;
 
 /// <summary>
 /// Центральный менеджер игрового дня.
@@ -173,7 +174,7 @@ public class DayManager : MonoBehaviour
         GameAudioManager.PlaySfx(SfxId.Machine_Start);
 
         if (controlMachineHum && machineHumSfx != SfxId.None)
-            GameAudioManager.PlayLoopingSfx(machineHumSfx, restartIfPlaying: true, machineHumFadeDuration);
+            GameAudioManager.PlayLoopingSfx(machineHumSfx, restartIfSame: true, machineHumFadeDuration);
 
         SetPhase(DayPhase.MachineRunning);
         return true;
@@ -452,7 +453,7 @@ public class DayManager : MonoBehaviour
             if (targetMusic == MusicId.None)
                 GameAudioManager.StopMusic(musicFade);
             else
-                GameAudioManager.PlayMusic(targetMusic, loop: false, fadeDuration: musicFade);
+                GameAudioManager.PlayMusic(targetMusic, restartIfSame: false, fadeDuration: musicFade);
         }
 
         if (controlCustomerChatterByDayPhase)
@@ -460,7 +461,7 @@ public class DayManager : MonoBehaviour
             // Chatter plays only while the shop is open. Any other phase, or a None ambience,
             // fades it out.
             if (currentPhase == DayPhase.ShopOpen && shopOpenAmbience != AmbienceId.None)
-                GameAudioManager.PlayAmbience(shopOpenAmbience, loop: false, fadeDuration: ambienceFade);
+                GameAudioManager.PlayAmbience(shopOpenAmbience, restartIfSame: false, fadeDuration: ambienceFade);
             else
                 GameAudioManager.StopAmbience(ambienceFade);
         }

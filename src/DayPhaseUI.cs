@@ -1,5 +1,6 @@
 using UnityEngine;
 using TMPro;
+using IxlaRen.HexagonalCapFactory;
 
 /// <summary>
 /// Label showing the current day number and phase, rebuilt whenever either one changes.

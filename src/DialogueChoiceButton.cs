@@ -1,6 +1,7 @@
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using IxlaRen.HexagonalCapFactory;
 
 /// <summary>
 /// Dialogue choice button that passes its action to SimpleDialogueManager when clicked.

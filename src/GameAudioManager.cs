@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Audio;
+using IxlaRen.HexagonalCapFactory;
 
 /// <summary>
 /// Global Audio Manager for Hexcaps.

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using IxlaRen.HexagonalCapFactory;
 
 /// <summary>
 /// A hexagonal tile with grid coordinates, a rotation in sixths of a turn, and the sockets found

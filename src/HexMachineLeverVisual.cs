@@ -1,4 +1,5 @@
 using UnityEngine;
+using IxlaRen.HexagonalCapFactory;
 
 /// <summary>
 /// Shows the idle or pulled lever by swapping two child objects, driven by the day manager's

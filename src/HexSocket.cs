@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using IxlaRen.HexagonalCapFactory;
 
 public class HexSocket : MonoBehaviour, IInteractable, ISecondaryInteractable
 {

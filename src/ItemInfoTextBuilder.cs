@@ -1,5 +1,6 @@
 using System.Text;
 using UnityEngine;
+using IxlaRen.HexagonalCapFactory;
 
 /// <summary>
 /// Builds the Russian title and body text for the item info panel.

@@ -1,4 +1,5 @@
 using UnityEngine;
+using IxlaRen.HexagonalCapFactory;
 
 /// <summary>
 /// This is the world interactable that rerolls the parent shop. Its prompt and availability mirror

@@ -1,4 +1,5 @@
 using UnityEngine;
+using IxlaRen.HexagonalCapFactory;
 
 /// <summary>
 /// One rail position. Its state moves from Empty to Occupied when a bottle is placed, to

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using IxlaRen.HexagonalCapFactory;
 
 /// <summary>
 /// Trait values for one potion. It is a struct, so mutating methods called on a copy do not change

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using IxlaRen.HexagonalCapFactory;
 
 // Обслуживает клиента флаконом, считает результат и деньги.
 public class ServingManager : MonoBehaviour
@@ -96,7 +97,7 @@ public class ServingManager : MonoBehaviour
 
         if (payment > 0 && currencyManager != null)
         {
-            currencyManager.Add(payment);
+            currencyManager.AddCoins(payment);
         }
 
         // Okay still ends the main chain; only a Bad result leaves it open.

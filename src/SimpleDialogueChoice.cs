@@ -1,6 +1,7 @@
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using IxlaRen.HexagonalCapFactory;
 
 /// <summary>
 /// Serializable so a choice's text and action can be edited in the inspector.

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using IxlaRen.HexagonalCapFactory;
 
 /// <summary>
 /// Runs one dialogue at a time for the wholesaler or a customer. While it is open, the listed

@@ -1,4 +1,5 @@
 using UnityEngine;
+using IxlaRen.HexagonalCapFactory;
 
 /// <summary>
 /// Interactable that sells one levelled upgrade for coins. Each purchase spends the current price,

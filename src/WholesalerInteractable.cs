@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using IxlaRen.HexagonalCapFactory;
 
 /// <summary>
 /// Buys every bottle on the display rail. Each bottle pays at least coinsPerBottle plus any bingo
