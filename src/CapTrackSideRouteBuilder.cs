@@ -167,7 +167,7 @@ public class CapTrackSideRouteBuilder : MonoBehaviour
                 );
 
                 TryCreateSideRoute(
-                    incomingFrom: FindBottomLeftNode(row + 1, column),
+                    incomingFrom: FindBottomLeftNode(row + 1, column + 1),
                     current: FindBottomNode(row, column),
                     target: FindBottomRightNode(row - 1, column - 1),
                     action: CapSteeringAction.SteerRight,

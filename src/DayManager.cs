@@ -199,6 +199,12 @@ public class DayManager : MonoBehaviour
     {
         reason = string.Empty;
 
+        if (machineRunning)
+        {
+            reason = "Машина ещё работает.";
+            return false;
+        }
+
         if (currentPhase != DayPhase.ReadyToOpen)
         {
             // Before the first run of the day the player is told to start the machine. After it,
@@ -206,12 +212,6 @@ public class DayManager : MonoBehaviour
             reason = hasMachineRunToday
                 ? "Сейчас нельзя открыть мастерскую."
                 : "Сначала запусти машину.";
-            return false;
-        }
-
-        if (machineRunning)
-        {
-            reason = "Машина ещё работает.";
             return false;
         }
 

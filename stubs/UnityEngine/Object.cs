@@ -125,9 +125,13 @@ namespace UnityEngine
             {
                 if (type == typeof(RectTransform) && !(transform is RectTransform))
                 {
-                    var rect = new RectTransform();
-                    rect.CopyFrom(transform);
+                    Transform old = transform;
+                    Transform parent = old.parent;
+                    old.SetParent(null, false);
+                    var rect = new RectTransform { gameObjectValue = this };
+                    rect.CopyFrom(old);
                     components[0] = rect;
+                    rect.SetParent(parent, false);
                 }
                 return transform;
             }
