@@ -27,6 +27,9 @@ namespace UnityEngine
         /// <summary>Forgets every object and starts a new scene load.</summary>
         public static void BeginLoad()
         {
+            // The previous scene is unloaded first, so its behaviours get OnDisable and OnDestroy.
+            foreach (GameObject root in objects.Where(g => !g.destroyed && g.transform.parent == null).ToList())
+                DestroyNow(root);
             objects.Clear();
             coroutines.Clear();
             pendingDestroys.Clear();
