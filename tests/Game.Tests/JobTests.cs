@@ -7,17 +7,9 @@ using UnityPlayer;
 using Xunit;
 
 /// <summary>One short test a job, driven through the player's scene as a player does.</summary>
-public class JobTests
+public class JobTests : PlayerSceneTest
 {
-    private readonly Player player = new Player(1, TextWriter.Null);
-    private Workshop W => player.Workshop;
-
-    private void Do(params string[] commands)
-    {
-        foreach (string command in commands) player.Run(command);
-    }
-
-    private static string Text(string name) => GameObject.Find(name)?.GetComponent<TMP_Text>().text ?? "";
+    public JobTests() : base(1) { }
 
     [Fact]
     public void AimedBoxShowsItsPromptAndEGivesACap()

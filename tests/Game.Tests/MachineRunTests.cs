@@ -6,20 +6,14 @@ using UnityPlayer;
 using Xunit;
 
 /// <summary>The machine run through the player's scene: lever, board, bottles and results.</summary>
-public class MachineRunTests
+public class MachineRunTests : PlayerSceneTest
 {
-    private readonly Player player = new Player(7, TextWriter.Null);
-    private Workshop W => player.Workshop;
-
-    private void Do(params string[] commands)
-    {
-        foreach (string command in commands) player.Run(command);
-    }
+    public MachineRunTests() : base(7) { }
 
     private string Prompt(string target)
     {
         Do("look " + target);
-        return GameObject.Find("PromptText")?.GetComponent<TMPro.TMP_Text>().text ?? "";
+        return Text("PromptText");
     }
 
     private void LoadCaps(int count)
@@ -42,10 +36,20 @@ public class MachineRunTests
         var slots = Object.FindObjectsByType<PotionRailSlot>(FindObjectsSortMode.None).Where(s => s.Bottle != null).ToList();
         Assert.Equal(2, slots.Count);
         Assert.All(slots, s => Assert.Equal(1, s.Bottle.potionState.sanctity));
-        string results = GameObject.Find("MachineResultText").GetComponent<TMPro.TMP_Text>().text;
+        string results = Text("MachineResultText");
         Assert.Contains("1. Обычная крышка", results);
         Assert.Contains("2. Обычная крышка", results);
         Assert.Equal(0, W.Loader.Count);
+    }
+
+    [Fact]
+    public void BottlesBeyondAFullRailWaitInTheBottlingQueue()
+    {
+        LoadCaps(5);
+        Do("look MachineLever", "press e", "wait 15");
+
+        Assert.Equal(3, W.Rail.GetComponentsInChildren<PotionRailSlot>().Count(s => s.HasBottle));
+        Assert.Equal(2, Object.FindFirstObjectByType<BottlingQueue>().Count);
     }
 
     [Fact]
