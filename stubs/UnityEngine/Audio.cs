@@ -15,7 +15,6 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         private float playStartedAt = -1f;
-        private readonly List<(AudioClip clip, float volume)> oneShots = new List<(AudioClip, float)>();
 
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
@@ -37,11 +36,7 @@ namespace UnityEngine
 
         public void Stop() => playStartedAt = -1f;
 
-        public void PlayOneShot(AudioClip oneShot, float volumeScale = 1f)
-        {
-            oneShots.Add((oneShot, volumeScale));
-            Played.Add(oneShot);
-        }
+        public void PlayOneShot(AudioClip oneShot, float volumeScale = 1f) => Played.Add(oneShot);
 
         /// <summary>Every clip started on any source, newest last, for the host to report.</summary>
         public static readonly List<AudioClip> Played = new List<AudioClip>();

@@ -21,9 +21,6 @@ namespace UnityEngine
 
         public static float FixedStep { get; set; } = 0.02f;
 
-        /// <summary>Actions the host runs after the engine's physics step of each frame.</summary>
-        public static event Action FrameStarted;
-
         /// <summary>Forgets every object and starts a new scene load.</summary>
         public static void BeginLoad()
         {
@@ -33,7 +30,6 @@ namespace UnityEngine
             objects.Clear();
             coroutines.Clear();
             pendingDestroys.Clear();
-            FrameStarted = null;
             Loading = true;
             Time.Reset();
             InputSystem.InputState.Reset();
@@ -283,7 +279,6 @@ namespace UnityEngine
         {
             Time.Advance(FixedStep);
             Physics.Step(FixedStep);
-            FrameStarted?.Invoke();
 
             List<Behaviour> live = LiveBehaviours();
             foreach (Behaviour b in live)

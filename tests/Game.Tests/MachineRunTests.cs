@@ -63,12 +63,10 @@ public class MachineRunTests : PlayerSceneTest
 
         Do("look CapInventoryBox", "rmb", "look MachineLever", "press e");
         Scene.Run(10f);
-        LoadCapsDirect();
+        W.Loader.TryAddCap(W.Inventory.CreateDefaultCap());
         Assert.Equal("Машину можно запускать только утром.", Prompt("MachineLever"));
         Assert.False(W.Loader.HasCaps && W.Day.CanStartMachine(W.Loader, out _));
     }
-
-    private void LoadCapsDirect() => W.Loader.TryAddCap(W.Inventory.CreateDefaultCap());
 
     [Fact]
     public void ShopLeverSaysTheMachineIsStillRunning()
