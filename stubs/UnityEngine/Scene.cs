@@ -14,7 +14,6 @@ namespace UnityEngine
         private static readonly List<(Object target, float at)> pendingDestroys = new List<(Object, float)>();
         private static readonly Dictionary<(Type, string), MethodInfo> messageCache = new Dictionary<(Type, string), MethodInfo>();
         internal static int suspendWake;
-        private static int coroutineResumeFrame;
 
         /// <summary>True while the scene is being built: nothing wakes until EndLoad.</summary>
         public static bool Loading { get; private set; } = true;

@@ -48,28 +48,36 @@ namespace UnityPlayer
             if (parts.Length == 0 || parts[0].StartsWith("#")) return;
             string arg = parts.Length > 1 ? parts[1].Trim() : "";
             output.WriteLine("> " + line.Trim());
-            switch (parts[0])
+            try
             {
-                case "look": Look(arg); break;
-                case "press": Press(arg, 0f); break;
-                case "hold":
-                    string[] hold = arg.Split(' ');
-                    Press(hold[0], float.Parse(hold[1], CultureInfo.InvariantCulture));
-                    break;
-                case "rmb": InputState.Press(Mouse.current.rightButton); Frames(2); break;
-                case "lmb": InputState.Press(Mouse.current.leftButton); Frames(2); break;
-                case "wheel": InputState.Scroll(float.Parse(arg, CultureInfo.InvariantCulture)); Frames(2); break;
-                case "mouse":
-                    string[] d = arg.Split(' ');
-                    InputState.MoveMouse(new Vector2(float.Parse(d[0], CultureInfo.InvariantCulture), float.Parse(d[1], CultureInfo.InvariantCulture)));
-                    Frames(2);
-                    break;
-                case "wait": Scene.Run(float.Parse(arg, CultureInfo.InvariantCulture)); break;
-                case "hud": output.Write(Hud()); break;
-                case "click": Click(arg); break;
-                case "menu": Menu(arg); break;
-                case "list": output.WriteLine(string.Join(" ", Targets().Select(g => g.name).Distinct())); break;
-                default: output.WriteLine("unknown command: " + parts[0]); break;
+                switch (parts[0])
+                {
+                    case "look": Look(arg); break;
+                    case "press": Press(arg, 0f); break;
+                    case "hold":
+                        string[] hold = arg.Split(' ');
+                        Press(hold[0], float.Parse(hold[1], CultureInfo.InvariantCulture));
+                        break;
+                    case "rmb": InputState.Press(Mouse.current.rightButton); Frames(2); break;
+                    case "lmb": InputState.Press(Mouse.current.leftButton); Frames(2); break;
+                    case "wheel": InputState.Scroll(float.Parse(arg, CultureInfo.InvariantCulture)); Frames(2); break;
+                    case "mouse":
+                        string[] d = arg.Split(' ');
+                        InputState.MoveMouse(new Vector2(float.Parse(d[0], CultureInfo.InvariantCulture), float.Parse(d[1], CultureInfo.InvariantCulture)));
+                        Frames(2);
+                        break;
+                    case "wait": Scene.Run(float.Parse(arg, CultureInfo.InvariantCulture)); break;
+                    case "hud": output.Write(Hud()); break;
+                    case "click": Click(arg); break;
+                    case "menu": Menu(arg); break;
+                    case "list": output.WriteLine(string.Join(" ", Targets().Select(g => g.name).Distinct())); break;
+                    case "set": Set(arg); break;
+                    default: output.WriteLine("unknown command: " + parts[0]); break;
+                }
+            }
+            catch (Exception e)
+            {
+                output.WriteLine($"cannot run {line.Trim()}: {e.Message}");
             }
         }
 
@@ -117,6 +125,18 @@ namespace UnityPlayer
                 .FirstOrDefault(b => b.name == label || b.GetComponentsInChildren<TMP_Text>().Any(t => t.text.Trim() == label || t.text.Trim().EndsWith(". " + label)));
             if (button == null) output.WriteLine("no button " + label);
             else button.Click();
+            Frames(2);
+        }
+
+        /// <summary>Moves the named slider to a value, or picks the named dropdown's option, as a drag or a click does.</summary>
+        public void Set(string arg)
+        {
+            string[] parts = arg.Split(' ');
+            float value = float.Parse(parts[1], CultureInfo.InvariantCulture);
+            Selectable control = Object.FindObjectsByType<Selectable>(FindObjectsSortMode.None).FirstOrDefault(s => s.name == parts[0] && s.isActiveAndEnabled);
+            if (control is Slider slider) slider.value = value;
+            else if (control is TMP_Dropdown dropdown) dropdown.value = (int)value;
+            else output.WriteLine("no control " + parts[0]);
             Frames(2);
         }
 

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using IxlaRen.HexagonalCapFactory;
-using TMPro;
 using UnityEngine;
 using UnityPlayer;
 using Xunit;
@@ -239,7 +238,7 @@ public class JobTests : PlayerSceneTest
         Assert.True(AudioSettingsMenuUI.AnyMenuOpen);
         Assert.Equal(0f, GameObject.Find("TutorialPanel").GetComponent<CanvasGroup>().alpha);
 
-        GameObject.Find("MusicVolume").GetComponent<UnityEngine.UI.Slider>().value = 0.3f;
+        Do("set MusicVolume 0.3");
         Assert.Equal(0.3f, GameAudioManager.Instance.MusicVolume, 3);
         Do("click Сбросить");
         Assert.NotEqual(0.3f, GameAudioManager.Instance.MusicVolume);
@@ -254,8 +253,7 @@ public class JobTests : PlayerSceneTest
         Do("click Показать");
         Assert.Equal("Error: Please make a selection", Text("DropdownResult"));
 
-        GameObject.Find("DropdownWithPlaceholder").GetComponent<TMP_Dropdown>().value = 2;
-        Do("click Показать");
+        Do("set DropdownWithPlaceholder 2", "click Показать");
 
         Assert.Equal("Selected values:\n1 - 2", Text("DropdownResult"));
     }
