@@ -269,3 +269,17 @@ public class JobTests : PlayerSceneTest
         Assert.NotEmpty(Debug.Lines);
     }
 }
+
+/// <summary>Seed 3 plans the guard's energy order on day 1.</summary>
+public class EnergyForecastTests : PlayerSceneTest
+{
+    public EnergyForecastTests() : base(3) { }
+
+    [Fact]
+    public void ThePlannedEnergyOrderCountsInTheEnergizingRow()
+    {
+        var plan = Object.FindFirstObjectByType<CustomerManager>().DayPlan;
+        Assert.Contains(plan, entry => entry.OrderVariant.OrderTitle == "Бодрящий отвар");
+        Assert.Equal("1", Text("ForecastEnergizingCount"));
+    }
+}
