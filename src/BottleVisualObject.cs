@@ -74,6 +74,13 @@ public class BottleVisualObject : MonoBehaviour, IItemInfoProvider
     private void OnDestroy()
     {
         ClearSourceCapVisual();
+
+        // The material instances made by recolouring go with the bottle.
+        if (activeLiquidRenderer != null)
+            Destroy(activeLiquidRenderer.material);
+
+        if (activeCapRenderer != null)
+            Destroy(activeCapRenderer.material);
     }
 
     /// <summary>
@@ -100,7 +107,8 @@ public class BottleVisualObject : MonoBehaviour, IItemInfoProvider
     private void SelectVisualVariant()
     {
         // The base references are reset first. Without this, a second Initialize would keep
-        // renderers from the previously chosen variant.
+        // renderers from the previously chosen variant, and its cap under that variant's anchor.
+        ClearSourceCapVisual();
         activeLiquidRenderer = liquidRenderer;
         activeCapRenderer = capRenderer;
         activeSourceCapVisualPoint = sourceCapVisualPoint != null

@@ -61,8 +61,8 @@ public class CapTrackGaltonChannelBuilder : MonoBehaviour
             DeleteGeneratedEdges();
         }
 
-        // Clearing after the delete keeps the cache free of destroyed edges. In play mode Destroy
-        // is deferred, so the scene lookup in CreateEdge can still return an old edge.
+        // Clearing after the delete keeps the cache free of destroyed edges. The deleted edges
+        // are already detached, so the scene lookup in CreateEdge cannot return an old edge.
         createdEdges.Clear();
 
         if (!TryBuildEntry())
@@ -518,10 +518,12 @@ public class CapTrackGaltonChannelBuilder : MonoBehaviour
         // while the loop walks them.
         for (int i = toDelete.Count - 1; i >= 0; i--)
         {
-            // Destroy only runs in play mode. In edit mode DestroyImmediate is used, which removes
-            // the object at once.
+            // Destroy only runs in play mode, at the end of the frame, so the edge is detached
+            // first to keep lookups and collection from finding it. In edit mode DestroyImmediate
+            // is used, which removes the object at once.
             if (Application.isPlaying)
             {
+                toDelete[i].transform.SetParent(null, false);
                 Object.Destroy(toDelete[i]);
             }
             else

@@ -122,6 +122,8 @@ public class CapTrackMissingEdgeReporter : MonoBehaviour
 
         string report = reportBuilder.ToString();
 
+        if (copyReportToClipboard)
+            GUIUtility.systemCopyBuffer = report;
 
         Debug.Log(report, this);
     }

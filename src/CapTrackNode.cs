@@ -41,6 +41,7 @@ public class CapTrackNode : MonoBehaviour, IInteractable, ISecondaryInteractable
     private ModuleInstance placedModule;
     private GameObject spawnedModuleVisual;
     private Coroutine hitFeedbackRoutine;
+    private Vector3 hitFeedbackRestPosition;
 
     public CapTrackNodeType NodeType => nodeType;
     public int ExitIndex => exitIndex;
@@ -359,9 +360,11 @@ public class CapTrackNode : MonoBehaviour, IInteractable, ISecondaryInteractable
             return;
 
         // A running bounce is stopped before a new one starts, so two routines never fight over
-        // localPosition.
+        // localPosition; the rest position is read only when no bounce is running.
         if (hitFeedbackRoutine != null)
             StopCoroutine(hitFeedbackRoutine);
+        else
+            hitFeedbackRestPosition = target.localPosition;
 
         hitFeedbackRoutine = StartCoroutine(HitFeedbackRoutine(target));
     }
@@ -371,9 +374,9 @@ public class CapTrackNode : MonoBehaviour, IInteractable, ISecondaryInteractable
         if (target == null)
             yield break;
 
-        // The start position is read at the moment of the hit; if an earlier bounce was stopped
-        // mid-air, the lifted height becomes the new rest position.
-        Vector3 startPosition = target.localPosition;
+        // The start position is the rest position from before the first hit, so a bounce stopped
+        // mid-air does not lift it.
+        Vector3 startPosition = hitFeedbackRestPosition;
         Vector3 raisedPosition = startPosition + Vector3.up * hitFeedbackOffset;
         // With the defaults of 0.08 s and 0.04, the target rises 0.04 up over 0.04 s, then falls
         // back over 0.04 s.

@@ -50,8 +50,8 @@ public class CapTrackSideRouteBuilder : MonoBehaviour
         if (generatedEdgesRoot == null)
             generatedEdgesRoot = CreateGeneratedRoot();
 
-        // Destroy is deferred to the end of the frame, so old edges still exist during this build
-        // and FindExistingGeneratedEdge can hand them back instead of new ones.
+        // Destroy is deferred to the end of the frame, so old edges are detached first and
+        // FindExistingGeneratedEdge cannot hand them back instead of new ones.
         if (deletePreviouslyGeneratedEdges)
             DeleteGeneratedEdges();
 
@@ -401,6 +401,7 @@ public class CapTrackSideRouteBuilder : MonoBehaviour
 
         for (int i = objectsToDelete.Count - 1; i >= 0; i--)
         {
+            objectsToDelete[i].transform.SetParent(null, false);
             Destroy(objectsToDelete[i]);
         }
     }

@@ -32,6 +32,13 @@ public class CapVisualObject : MonoBehaviour, IItemInfoProvider
         }
     }
 
+    private void OnDestroy()
+    {
+        // The material instance made by the tint goes with the cap.
+        if (targetRenderer != null)
+            Destroy(targetRenderer.material);
+    }
+
     public void Initialize(CapInstance capInstance, bool forceStraightVisual = false)
     {
         cap = capInstance;

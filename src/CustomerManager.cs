@@ -397,10 +397,11 @@ public class CustomerManager : MonoBehaviour
         // later schedule from Update.
         nextWaveRoutine = null;
 
-        // The wave index is not advanced. Reopening leaves hasActiveWave false, so no further
-        // waves spawn automatically that day.
+        // The wave index is not advanced. The finished wave is marked active again, so Update
+        // schedules the next wave once the shop reopens.
         if (dayManager != null && !dayManager.IsShopOpen)
         {
+            hasActiveWave = true;
             yield break;
         }
 

@@ -342,9 +342,10 @@ public class GameAudioManager : MonoBehaviour
         // sounding as they are.
         float oldPitch = sfxSource.pitch;
         sfxSource.pitch = GetPitch(entry);
-        // All one-shots share this one source, so they can overlap, and the source volume from
-        // ApplyVolumes multiplies the per-shot volume passed here.
-        sfxSource.PlayOneShot(selectedClip, GetSfxEntryVolume(entry, volumeScale));
+        // All one-shots share this one source, so they can overlap. The source volume from
+        // ApplyVolumes already carries master and SFX volume, so only the entry and caller scales
+        // are passed here.
+        sfxSource.PlayOneShot(selectedClip, Mathf.Max(0f, entry.volume * volumeScale));
         sfxSource.pitch = oldPitch;
     }
 
@@ -709,7 +710,10 @@ public class GameAudioManager : MonoBehaviour
     private IEnumerator FadeOutAndStopMusic(float fadeDuration)
     {
         AudioSource source = activeMusicSource;
+        // A crossfade cut short leaves its new track on the inactive source, so that fades out too.
+        AudioSource incomingSource = inactiveMusicSource;
         float startVolume = source != null ? source.volume : 0f;
+        float incomingStartVolume = incomingSource != null ? incomingSource.volume : 0f;
         float elapsed = 0f;
 
         while (elapsed < fadeDuration)
@@ -720,11 +724,17 @@ public class GameAudioManager : MonoBehaviour
             if (source != null)
                 source.volume = Mathf.Lerp(startVolume, 0f, t);
 
+            if (incomingSource != null)
+                incomingSource.volume = Mathf.Lerp(incomingStartVolume, 0f, t);
+
             yield return null;
         }
 
         if (source != null)
             source.Stop();
+
+        if (incomingSource != null)
+            incomingSource.Stop();
 
         currentMusic = MusicId.None;
         activeMusicEntry = null;

@@ -23,6 +23,7 @@ public class HexSocket : MonoBehaviour, IInteractable, ISecondaryInteractable
     [SerializeField] private DayManager dayManager;
 
     private Coroutine hitFeedbackRoutine;
+    private Vector3 hitFeedbackRestPosition;
 
     private ModuleInstance placedModule;
     private GameObject spawnedModuleVisual;
@@ -264,10 +265,15 @@ public class HexSocket : MonoBehaviour, IInteractable, ISecondaryInteractable
         if (spawnedModuleVisual == null)
             return;
 
-        // A new hit restarts the bob instead of running two routines on the same transform.
+        // A new hit restarts the bob instead of running two routines on the same transform; the
+        // rest position is read only when no bob is running.
         if (hitFeedbackRoutine != null)
         {
             StopCoroutine(hitFeedbackRoutine);
+        }
+        else
+        {
+            hitFeedbackRestPosition = spawnedModuleVisual.transform.localPosition;
         }
 
         hitFeedbackRoutine =
@@ -283,7 +289,7 @@ public class HexSocket : MonoBehaviour, IInteractable, ISecondaryInteractable
         if (target == null)
             yield break;
 
-        Vector3 startPosition = target.localPosition;
+        Vector3 startPosition = hitFeedbackRestPosition;
         Vector3 raisedPosition = startPosition + Vector3.up * hitFeedbackOffset;
 
         float halfDuration = hitFeedbackDuration * 0.5f;

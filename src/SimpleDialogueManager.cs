@@ -212,6 +212,9 @@ public class SimpleDialogueManager : MonoBehaviour
     /// </summary>
     public void OpenCustomerDialogue(CustomerInteractable customer, PlayerInteractor interactor)
     {
+        // An open dialogue is closed before the customer is set, since Close nulls it.
+        Close();
+
         activeCustomer = customer;
         activeInteractor = interactor;
 

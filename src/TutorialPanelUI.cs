@@ -47,6 +47,7 @@ public class TutorialPanelUI : MonoBehaviour
 
     private TutorialManager currentManager;
     private bool currentCanAdvance;
+    private string currentSkipText;
     private float skipHoldTimer;
     /// <summary>
     /// Cached so SetHiddenByMenu only touches the CanvasGroup when the menu state actually flips.
@@ -104,6 +105,7 @@ public class TutorialPanelUI : MonoBehaviour
     {
         currentManager = manager;
         currentCanAdvance = canAdvance;
+        currentSkipText = skipText;
         skipHoldTimer = 0f;
 
         if (panelRoot != null)
@@ -265,7 +267,7 @@ public class TutorialPanelUI : MonoBehaviour
                 skipHoldTimer = 0f;
 
                 if (skipButtonText != null)
-                    skipButtonText.text = BuildSkipText("Скрыть обучение");
+                    skipButtonText.text = BuildSkipText(currentSkipText);
             }
         }
         else if (WasKeyPressed(keyboard, skipKey))

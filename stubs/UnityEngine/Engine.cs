@@ -1,5 +1,5 @@
-// Stand-in for the game engine: logging, time, input cursor, player prefs, JSON assets, cameras,
-// renderers and the attributes the scripts carry.
+// Stand-in for the game engine: logging, time, input cursor, clipboard, player prefs, JSON assets,
+// cameras, renderers and the attributes the scripts carry.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -69,6 +69,12 @@ namespace UnityEngine
     {
         public static CursorLockMode lockState { get; set; }
         public static bool visible { get; set; } = true;
+    }
+
+    /// <summary>The clipboard, kept in memory for the run.</summary>
+    public static class GUIUtility
+    {
+        public static string systemCopyBuffer { get; set; } = "";
     }
 
     /// <summary>Values kept in memory for the run.</summary>

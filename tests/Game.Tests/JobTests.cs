@@ -168,6 +168,18 @@ public class JobTests : PlayerSceneTest
     }
 
     [Fact]
+    public void CustomerDialogueOpenedOverAnotherStillServes()
+    {
+        RunMachine(1);
+        Do("look ShopLever", "press e", "wait 2", "look RailSlot0", "press e", "look Wholesaler", "press e");
+
+        Object.FindFirstObjectByType<SimpleDialogueManager>().OpenCustomerDialogue(Customer("Ведьма"), W.Interactor);
+        Do("press digit1");
+
+        Assert.Equal(15, W.Currency.Coins);
+    }
+
+    [Fact]
     public void ClosingTheShopRefusesTheUnservedAndTheWholesalerBuysTheRail()
     {
         RunMachine(2);
@@ -245,6 +257,17 @@ public class JobTests : PlayerSceneTest
 
         Do("press escape");
         Assert.False(AudioSettingsMenuUI.AnyMenuOpen);
+    }
+
+    [Fact]
+    public void MusicStoppedDuringACrossfadeFallsSilent()
+    {
+        GameAudioManager.PlayMusic(MusicId.ShopOpen, false, 2f);
+        Do("wait 0.5");
+        GameAudioManager.StopMusic(1f);
+        Do("wait 2");
+
+        Assert.DoesNotContain(Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.None), s => s.name.StartsWith("MusicSource") && s.isPlaying);
     }
 
     [Fact]

@@ -102,4 +102,16 @@ public class MachineRunTests : PlayerSceneTest
 
         Assert.Equal(expected, next?.ToNode.name);
     }
+
+    [Fact]
+    public void RoutesRebuiltInPlayRunThroughTheNewEdges()
+    {
+        Do("menu CapTrackBoard Build Side Routes", "wait 0.1");
+        CapTrackEdge incoming = W.Board.GetComponentsInChildren<CapTrackEdge>()
+            .First(e => e.name.StartsWith("AUTO_SIDE_") && e.FromNode.name == "Node_Bottom-right_3_1" && e.ToNode.name == "Node_Bottom_2_1");
+        Assert.Equal("Node_Bottom-left_1_1", incoming.ToNode.ChooseNextEdge(incoming, CapSteeringAction.SteerLeft)?.ToNode.name);
+
+        Do("menu CapTrackBoard Build Galton Channel Routes", "wait 0.1");
+        Assert.Equal(HexExitReason.ExitedMachine, CapSimulator.Simulate(new CapInstance("Обычная крышка"), W.Board).exitReason);
+    }
 }
