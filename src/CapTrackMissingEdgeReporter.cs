@@ -220,7 +220,7 @@ public class CapTrackMissingEdgeReporter : MonoBehaviour
                     continue;
                 }
 
-                // На следующей строке у current всегда есть Node_Top_{row+1}_{column}.
+                // На следующей строке у source всегда есть Node_Top_{row+1}_{column}.
                 if (sourceColumn > 0)
                 {
                     CapTrackNode sourceLeftHelper =
@@ -242,7 +242,7 @@ public class CapTrackMissingEdgeReporter : MonoBehaviour
                         "DOWN_INTERNAL_LEFT_2");
                 }
 
-                // На следующей строке у current всегда есть Node_Top_{row+1}_{column + 1}.
+                // На следующей строке у source всегда есть Node_Top_{row+1}_{column + 1}.
                 if (sourceColumn < sourceRow)
                 {
                     CapTrackNode sourceRightHelper =

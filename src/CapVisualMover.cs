@@ -99,18 +99,18 @@ public class CapVisualMover : MonoBehaviour
         // Destroys any visual left by a run that was interrupted before its own cleanup.
         ClearVisual();
 
-        List<Vector3> result0Path = result.routeSteps[0].pathWorldPoints;
+        List<Vector3> firstStepPath = result.routeSteps[0].pathWorldPoints;
 
         // If the first step has no path there is no spawn point; the sequence counter has already
         // advanced.
-        if (result0Path == null || result0Path.Count == 0)
+        if (firstStepPath == null || firstStepPath.Count == 0)
             yield break;
 
         Quaternion baseRotation = Quaternion.Euler(capVisualEulerRotation);
 
         spawnedCapVisual = Instantiate(
             capVisualPrefab,
-            result0Path[0],
+            firstStepPath[0],
             baseRotation
         );
 
@@ -140,7 +140,7 @@ public class CapVisualMover : MonoBehaviour
             /*
              * Сегмент маршрута:
              *
-             * previous node -> current node
+             * current node -> next node
              */
             yield return MoveAlongPath(
                 step.pathWorldPoints,
