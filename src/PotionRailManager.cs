@@ -96,9 +96,7 @@ public class PotionRailManager : MonoBehaviour
                 continue;
             }
 
-            PotionBottleItem removedBottle;
-
-            if (slots[i].TryRemoveBottleForWholesaler(out removedBottle))
+            if (slots[i].TryRemoveBottleForWholesaler(out _))
             {
                 removed++;
             }
