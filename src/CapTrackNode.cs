@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 using IxlaRen.HexagonalCapFactory;
 
@@ -23,7 +24,7 @@ public class CapTrackNode : MonoBehaviour, IInteractable, ISecondaryInteractable
     [SerializeField] private CapTrackRouteRule fallbackRoute = new CapTrackRouteRule();
 
     [Tooltip("Опциональные правила для разных входящих дорожек. Нужны, если в один узел можно прийти с разных сторон.")]
-    [SerializeField] private System.Collections.Generic.List<CapTrackRouteRule> incomingRouteRules = new System.Collections.Generic.List<CapTrackRouteRule>();
+    [SerializeField] private List<CapTrackRouteRule> incomingRouteRules = new List<CapTrackRouteRule>();
 
     [Header("Module")]
     [SerializeField] private GameObject moduleVisualPrefab;
@@ -525,7 +526,7 @@ public class CapTrackNode : MonoBehaviour, IInteractable, ISecondaryInteractable
             return;
 
         if (incomingRouteRules == null)
-            incomingRouteRules = new System.Collections.Generic.List<CapTrackRouteRule>();
+            incomingRouteRules = new List<CapTrackRouteRule>();
 
         CapTrackRouteRule targetRule = null;
 
@@ -575,7 +576,7 @@ public class CapTrackNode : MonoBehaviour, IInteractable, ISecondaryInteractable
             return;
 
         if (incomingRouteRules == null)
-            incomingRouteRules = new System.Collections.Generic.List<CapTrackRouteRule>();
+            incomingRouteRules = new List<CapTrackRouteRule>();
 
         CapTrackRouteRule targetRule = null;
 
